@@ -58,8 +58,17 @@ namespace LanveLio.WebParts.Tests
         private bool HintTurns(string page, bool shown)
         {
             for (int attempt = 0; attempt < 60; attempt++, System.Threading.Thread.Sleep(500))
-                if (new Browser(Host, page).Page.Contains("tool pane</a>") == shown)
-                    return true;
+            {
+                try
+                {
+                    if (new Browser(Host, page).Page.Contains("tool pane</a>") == shown)
+                        return true;
+                }
+                catch (System.Net.Http.HttpRequestException)
+                {
+                    // A request cut off by the restart.
+                }
+            }
             return false;
         }
 

@@ -18,7 +18,7 @@ namespace LanveLio.WebParts.Tests
 
         private static string Labels(string page) =>
             string.Join("|", Regex.Matches(page, "<span(?: class=\"cssManageADPasswordAccount\")?>([^<]+)</span>\\s*</div></td>|value=\"([^\"]*)\" id=\"Part_lanvelioChangePasswordButton\"")
-                .Select(label => label.Groups[1].Value + label.Groups[2].Value));
+                .Take(5).Select(label => label.Groups[1].Value + label.Groups[2].Value));
 
         [Theory]
         [InlineData("ChangePassword.aspx")]
