@@ -330,6 +330,7 @@ namespace LanveLio.WebParts
 
             this._fqdn = string.Empty;
             this._lblLoggedInAsText = string.Empty;
+            this._lblOldPasswordText = this._lblNewPasswordText = this._lblNewPasswordConfirmText = this._lblChangeButtonText = string.Empty;
             this._language = string.Empty;
             this._errorMode = string.Empty;
             this._customErrorMessage = string.Empty;

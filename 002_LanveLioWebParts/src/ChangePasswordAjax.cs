@@ -359,6 +359,7 @@ namespace LanveLio.WebParts
             _btnChangePassword = new Button();
             _fqdn = string.Empty;
             _lblLoggedInAsText = string.Empty;
+            _lblOldPasswordText = _lblNewPasswordText = _lblNewPasswordConfirmText = _lblChangeButtonText = string.Empty;
             _language = string.Empty;
             _errorMode = string.Empty;
             _customErrorMessage = string.Empty;
