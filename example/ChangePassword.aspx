@@ -16,7 +16,7 @@
 </script>
 <!DOCTYPE html>
 <html>
-<head runat="server"><title>ChangePassword web part</title></head>
+<head runat="server"><meta charset="utf-8" /><title>ChangePassword web part</title></head>
 <body>
   <form runat="server">
     <asp:PlaceHolder ID="Zone" runat="server" />
