@@ -126,6 +126,11 @@ namespace LanveLio.WebParts.Tests
 
             browser.ChangePassword("Start#2026", "Fresh#2027");
             Assert.Equal("Authentication failed.", browser.Status);
+            string accounts = Host.Directory;
+            File.WriteAllText(Host.DirectoryFile, accounts.Replace("<account name=\"root\"", "<account name=\"guest\""));
+            browser.ChangePassword("Local#2026", "Fresh#2027");
+            Assert.Equal("User not found.", browser.Status);
+            File.WriteAllText(Host.DirectoryFile, accounts);
             browser.ChangePassword("Local#2026", "Fresh#2027");
 
             Assert.Equal("Your password was successfully changed.", browser.Status);
