@@ -8,7 +8,6 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -199,7 +198,7 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// Numbers as int; large-integer attributes as an object with HighPart and LowPart, as
+        /// Integers as int; large-integer attributes as an object with HighPart and LowPart, as
         /// ADSI gives them.
         /// </summary>
         public object Value
@@ -208,10 +207,7 @@ namespace System.DirectoryServices
             {
                 if (_attribute == null)
                     return null;
-                if (_largeInteger)
-                    return new LargeInteger((long)_attribute);
-                int number;
-                return int.TryParse(_attribute.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) ? (object)number : _attribute.Value;
+                return _largeInteger ? new LargeInteger((long)_attribute) : (object)(int)_attribute;
             }
         }
     }
