@@ -152,8 +152,7 @@ namespace LanveLio.WebParts.Tests
         /// <summary>
         /// The name of the tool pane's box or list behind a label, such as "FQDN".
         /// </summary>
-        public string Field(string label) =>
-            Regex.Match(Page, "<td[^>]*>" + Regex.Escape(label) + ":? ?</td><td>(?:<input|<select)[^>]* name=\"([^\"]*)\"").Groups[1].Value;
+        public string Field(string label) => Regex.Match(FieldTag(label), "name=\"([^\"]*)\"").Groups[1].Value;
 
         public string FieldTag(string label) =>
             Regex.Match(Page, "<td[^>]*>" + Regex.Escape(label) + ":? ?</td><td>(<input[^>]*>|<select[^>]*>)").Groups[1].Value;
