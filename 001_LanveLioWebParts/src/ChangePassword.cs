@@ -462,6 +462,10 @@ namespace LanveLio.WebParts
                     _btnChangePassword.Text = LblChangeButtonText;
                 else
                     _btnChangePassword.Text = _CHPW_BTN_TXT;
+
+                // The success text has no custom label; with no culture set it comes from the
+                // resources of the thread's UI culture, like the error texts.
+                _lblSuccess.Text = _resourceLanguage.GetString("txtChangePasswordSuccess", _culture);
             }
             else
             {
@@ -767,9 +771,8 @@ namespace LanveLio.WebParts
                     if (DoPasswordsMatch())
                     {
                         ChangeThePassword();
-                        // Cleared after a successful change, so any text written earlier, for
-                        // instance by GetDomainRoot, does not make the final check choose the
-                        // error panel.
+                        // Cleared after a successful change, so no text written earlier makes the
+                        // final check choose the error panel.
                         this._lblError.Text = string.Empty;
                     }
                     else
@@ -915,6 +918,10 @@ namespace LanveLio.WebParts
             if (this.Scope == WebPartScope.ActiveDirectory)
             {
                 DirectoryEntry _domainRoot = GetDomainRoot();
+                // With no root the searcher would search the server's own domain instead;
+                // GetDomainRoot has put the reason in the error label.
+                if (_domainRoot == null)
+                    throw new Exception(this._lblError.Text);
                 try
                 {
                     ActiveDirectoryManager.ChangePassword(_domainRoot, this._username, this._txtOldPassword.Text, this._txtNewPassword.Text);
@@ -937,8 +944,7 @@ namespace LanveLio.WebParts
                 }
                 catch (Exception _ex)
                 {
-                    // Any other failure, including one from a null domain root, becomes the
-                    // generic authentication-failed text.
+                    // Any other failure becomes the generic authentication-failed text.
                     throw new Exception(_resourceLanguage.GetString("txtErrorAuthenticationFailed", _culture), _ex);
                 }
             }

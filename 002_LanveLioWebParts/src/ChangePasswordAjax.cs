@@ -487,6 +487,9 @@ namespace LanveLio.WebParts
                             {
                                 _btnChangePassword.Text = "Change Password";
                             }
+                            // The success text has no custom label; with no culture set it comes
+                            // from the resources of the thread's UI culture, like the error texts.
+                            _lblSuccess.Text = _resourceLanguage.GetString("txtChangePasswordSuccess", _culture);
                         }
                         else
                         {
@@ -944,6 +947,12 @@ namespace LanveLio.WebParts
             {
                 DirectoryEntry entry = GetDomainRoot();
                 SearchResult searchResult;
+                // With no root the searcher would search the server's own domain instead;
+                // GetDomainRoot has put the reason in the error label.
+                if (entry == null)
+                {
+                    throw new Exception(this._lblError.Text);
+                }
 
                 // The search is the first thing that contacts the directory with the user's
                 // credentials, so bind failures surface here. Exceptions thrown inside the

@@ -109,7 +109,7 @@ namespace LanveLio.WebParts.Tests
 
             browser.Apply(("FQDN", "intranet"));
             browser.ChangePassword("Start#2026", "Fresh#2027");
-            Assert.Equal("The specified domain either does not exist or could not be contacted.", browser.Status);
+            Assert.Equal("Fully qualified domain name not valid.", browser.Status);
             browser.Apply(("FQDN", "unknown.example"));
             browser.ChangePassword("Start#2026", "Fresh#2027");
             Assert.Equal("The server is not operational.", browser.Status);

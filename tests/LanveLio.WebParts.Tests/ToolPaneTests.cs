@@ -29,6 +29,9 @@ namespace LanveLio.WebParts.Tests
 
             browser.Pick("Language", "Custom");
             Assert.Equal("You are logged in as:|Old Password:|New Password:|Confirm new Password:|Change Password", Labels(browser.Page));
+            Browser custom = new Browser(Host, page);
+            custom.ChangePassword("Start#2026", "Fresh#2027");
+            Assert.Equal("Your password was successfully changed.", custom.Status);
             browser.Pick("Language", "German");
             Assert.Equal("Angemeldet als:|Altes Kennwort:|Neues Kennwort:|Neues Kennwort bestätigen:|Kennwort ändern", Labels(new Browser(Host, page).Page));
             browser.Pick("Language", "French");
