@@ -71,12 +71,12 @@ namespace LanveLio.WebParts
         {
             base.CreateChildControls();
             // The items must exist before SelectedValue is set. A stored skin whose folder no
-            // longer has a .css file makes the setter throw ArgumentOutOfRangeException.
+            // longer has a .css file is not listed, so it is treated like none.
             AddSelectableSkins();
             Controls.Add(_ddlSkin);
             ChangePassword changePasswordWebPart = (ChangePassword)ParentToolPane.SelectedWebPart;
 
-            if (!string.IsNullOrEmpty(changePasswordWebPart.Skin))
+            if (!string.IsNullOrEmpty(changePasswordWebPart.Skin) && _ddlSkin.Items.FindByValue(changePasswordWebPart.Skin) != null)
             {
                 _ddlSkin.SelectedValue = changePasswordWebPart.Skin;
             }

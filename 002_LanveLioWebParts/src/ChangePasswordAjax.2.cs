@@ -47,7 +47,7 @@ namespace LanveLio.WebParts
             AddSelectableSkins();
             this.Controls.Add(_ddlSkin);
             ChangePasswordAjax _webPart = (ChangePasswordAjax)ParentToolPane.SelectedWebPart;
-            if (!string.IsNullOrEmpty(_webPart.Skin))
+            if (!string.IsNullOrEmpty(_webPart.Skin) && _ddlSkin.Items.FindByValue(_webPart.Skin) != null)
                 _ddlSkin.SelectedValue = _webPart.Skin;
             else
                 foreach (ListItem _listItem in _ddlSkin.Items)
