@@ -169,6 +169,12 @@ namespace LanveLio.WebParts
             }
 
             _ddlWebPartScope.SelectedValue = changePasswordWebPart.Scope.ToString();
+            // Sets the domain box state for the loaded scope, as the change handler does.
+            if (changePasswordWebPart.Scope == ChangePassword.WebPartScope.Local)
+            {
+                _txtFQDN.Enabled = false;
+                _txtFQDN.Style.Add("background-color", "EAEAEA");
+            }
             _txtCustomError.Text = changePasswordWebPart.CustomErrorMessage;
 
             if (!string.IsNullOrEmpty(changePasswordWebPart.ErrorMode))

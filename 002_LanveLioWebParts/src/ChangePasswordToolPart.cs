@@ -107,6 +107,11 @@ namespace LanveLio.WebParts
                 _ddlLanguage.SelectedIndex = 0;
 
             _ddlWebPartScope.SelectedValue = webPart.Scope.ToString();
+            if (webPart.Scope == ChangePasswordAjax.WebPartScope.Local)
+            {
+                _txtFQDN.Enabled = false;
+                _txtFQDN.Style.Add("background-color", "EAEAEA");
+            }
             _txtCustomError.Text = webPart.CustomErrorMessage;
 
             if (!String.IsNullOrEmpty(webPart.ErrorMode))
