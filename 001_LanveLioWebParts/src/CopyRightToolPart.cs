@@ -26,8 +26,8 @@ namespace LanveLio.WebParts
             base.RenderToolPart(output);
 
             Image _img = new Image();
-            // A relative path to the layouts folder, resolved against the current page's URL.
-            _img.ImageUrl = "_LAYOUTS/LanveLioChangePassword/lanvelio_logo.png";
+            // The server-root layouts folder, whatever folder the page is in.
+            _img.ImageUrl = "/_LAYOUTS/LanveLioChangePassword/lanvelio_logo.png";
             _img.AlternateText = "LanveLio Logo";
             _img.Style.Add("margin", "5px 0 5px 0");
 

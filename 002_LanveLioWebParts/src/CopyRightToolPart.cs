@@ -18,7 +18,7 @@ namespace LanveLio.WebParts
         {
             base.RenderToolPart(output);
             Image lanvelioLogo = new Image();
-            lanvelioLogo.ImageUrl = "_LAYOUTS/LanveLioChangePassword/lanvelio_logo.png";
+            lanvelioLogo.ImageUrl = "/_LAYOUTS/LanveLioChangePassword/lanvelio_logo.png";
             lanvelioLogo.AlternateText = "LanveLio Logo";
             lanvelioLogo.Style.Add("margin", "5px 0 5px 0");
             

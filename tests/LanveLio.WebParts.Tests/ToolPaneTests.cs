@@ -121,7 +121,7 @@ namespace LanveLio.WebParts.Tests
             string pane = new Browser(Host, page).Page;
 
             Assert.Contains("<legend>Copyright</legend>", pane);
-            Assert.Contains("<img src=\"_LAYOUTS/LanveLioChangePassword/lanvelio_logo.png\" alt=\"LanveLio Logo\"", pane);
+            Assert.Contains("<img src=\"/_LAYOUTS/LanveLioChangePassword/lanvelio_logo.png\" alt=\"LanveLio Logo\"", pane);
             Assert.Contains("&copy; 2009 by LanveLio GmbH</td>", pane);
             Assert.Contains("<a style='color: #1E3565;' href='http://www.lanvelio.example' target='_blank'>", pane);
             Assert.Equal("PNG", Browser.Get(Host.Url + "_LAYOUTS/LanveLioChangePassword/lanvelio_logo.png").Substring(1, 3));
