@@ -402,8 +402,8 @@ namespace LanveLio.WebParts
             // the part share it.
             if (!_clientScript.IsClientScriptBlockRegistered(ChangePasswordIncludeCssKey))
             {
-                string _sUrl = String.Format(IncludeCssFormat, "text/css", _url, ChangePasswordCssFileName);
-                _clientScript.RegisterClientScriptBlock(_type, ChangePasswordIncludeCssKey, _sUrl);
+                string _cssLink = String.Format(IncludeCssFormat, "text/css", _url, ChangePasswordCssFileName);
+                _clientScript.RegisterClientScriptBlock(_type, ChangePasswordIncludeCssKey, _cssLink);
             }
         } 
         #endregion
@@ -951,16 +951,16 @@ namespace LanveLio.WebParts
             else if (this.Scope == WebPartScope.Local)
             {
                 //Erstellen der Konstanten, die im LDAP String verwendet werden
-                string _username = Environment.MachineName + @"\" + this._username;
-                string _root = string.Format("WinNT://{0}/{1}, user", Environment.MachineName, this._username);
+                string _machineUserName = Environment.MachineName + @"\" + this._username;
+                string _path = string.Format("WinNT://{0}/{1}, user", Environment.MachineName, this._username);
                 // Binds with the account's own name and old password using secure authentication.
-                DirectoryEntry _domainRoot = new DirectoryEntry(_root, _username, this._txtOldPassword.Text, AuthenticationTypes.Secure);
+                DirectoryEntry _userEntry = new DirectoryEntry(_path, _machineUserName, this._txtOldPassword.Text, AuthenticationTypes.Secure);
 
                 try
                 {
                     // Calls the ADSI ChangePassword method on the local user object with the old
                     // and new passwords.
-                    _domainRoot.Invoke("ChangePassword", this._txtOldPassword.Text, this._txtNewPassword.Text);
+                    _userEntry.Invoke("ChangePassword", this._txtOldPassword.Text, this._txtNewPassword.Text);
                 }
                 catch (System.Runtime.InteropServices.COMException _comExc)
                 {

@@ -191,21 +191,21 @@ namespace LanveLio.WebParts
             base.OnPreRender(e);
             ApplyStyles();
 
-            ChangePassword chancePasswordWebPart = (ChangePassword)ParentToolPane.SelectedWebPart;
+            ChangePassword changePasswordWebPart = (ChangePassword)ParentToolPane.SelectedWebPart;
 
             // The == operator treats a null Language as not Custom, so the boxes are disabled
             // instead of an exception being thrown.
-            if (chancePasswordWebPart.Language == "Custom")
+            if (changePasswordWebPart.Language == "Custom")
             {
                 ActivateBoxes();
 
                 // This runs on every render, so the boxes always show the texts stored on the web
                 // part. Text that failed validation is replaced by the stored value.
-                _txtLoggedInAs.Text = chancePasswordWebPart.LblLoggedInAsText;
-                _txtNewPassword.Text = chancePasswordWebPart.LblNewPasswordText;
-                _txtNewPasswordConfirm.Text = chancePasswordWebPart.LblNewPasswordConfirmText;
-                _txtOldPassword.Text = chancePasswordWebPart.LblOldPasswordText;
-                _txtChangePasswordButton.Text = chancePasswordWebPart.LblChangeButtonText;
+                _txtLoggedInAs.Text = changePasswordWebPart.LblLoggedInAsText;
+                _txtNewPassword.Text = changePasswordWebPart.LblNewPasswordText;
+                _txtNewPasswordConfirm.Text = changePasswordWebPart.LblNewPasswordConfirmText;
+                _txtOldPassword.Text = changePasswordWebPart.LblOldPasswordText;
+                _txtChangePasswordButton.Text = changePasswordWebPart.LblChangeButtonText;
             }
             else
             {

@@ -375,13 +375,13 @@ namespace LanveLio.WebParts
         {
             try
             {
-                string ad = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
-                int indexSubstr = ad.IndexOf(@"\") + 1;
+                string windowsUserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
+                int indexSubstr = windowsUserName.IndexOf(@"\") + 1;
                 if (indexSubstr != -1)
                 {
-                    _username = ad.Substring(indexSubstr, ad.Length - indexSubstr);
+                    _username = windowsUserName.Substring(indexSubstr, windowsUserName.Length - indexSubstr);
                 }
-                return ad;
+                return windowsUserName;
             }
             catch (Exception ex)
             {
@@ -410,8 +410,8 @@ namespace LanveLio.WebParts
             ClientScriptManager cs = Page.ClientScript;
             if (!cs.IsClientScriptBlockRegistered(ChangePasswordIncludeCssKey))
             {
-                string cssPath = string.Format(IncludeCssFormat, "text/css", cssFilePath, ChangePasswordCssFileName);
-                cs.RegisterClientScriptBlock(cstype, ChangePasswordIncludeCssKey, cssPath);
+                string cssLink = string.Format(IncludeCssFormat, "text/css", cssFilePath, ChangePasswordCssFileName);
+                cs.RegisterClientScriptBlock(cstype, ChangePasswordIncludeCssKey, cssLink);
             }
         }
         #endregion  
@@ -611,17 +611,17 @@ namespace LanveLio.WebParts
 
             TableCell labelUserCell = new TableCell();
             labelUserCell.CssClass = InternalDesigns.cssManageADPasswordLabelCell;
-            Panel pnllblUser = new Panel();
-            pnllblUser.Controls.Add(this._lblAccount);
-            labelUserCell.Controls.Add(pnllblUser);
+            Panel accountLabelPanel = new Panel();
+            accountLabelPanel.Controls.Add(this._lblAccount);
+            labelUserCell.Controls.Add(accountLabelPanel);
             userAccountRow.Cells.Add(labelUserCell);
 
-            TableCell txtbxUserCell = new TableCell();
-            txtbxUserCell.CssClass = InternalDesigns.cssManageADPasswordControlCell;
-            Panel pnltxtbxUser = new Panel();
-            pnltxtbxUser.Controls.Add(this._lblAccountName);
-            txtbxUserCell.Controls.Add(pnltxtbxUser);
-            userAccountRow.Cells.Add(txtbxUserCell);
+            TableCell accountNameCell = new TableCell();
+            accountNameCell.CssClass = InternalDesigns.cssManageADPasswordControlCell;
+            Panel accountNamePanel = new Panel();
+            accountNamePanel.Controls.Add(this._lblAccountName);
+            accountNameCell.Controls.Add(accountNamePanel);
+            userAccountRow.Cells.Add(accountNameCell);
 
             _formTable.Rows.Add(userAccountRow);
 
@@ -660,10 +660,10 @@ namespace LanveLio.WebParts
             //Copy Right Row
             TableRow copyRightRow = new TableRow();
             copyRightRow.CssClass = InternalDesigns.cssManageADPasswordTableRow;
-            TableCell cpLogo = new TableCell();
-            cpLogo.ColumnSpan = 2;
-            cpLogo.Controls.Add(this.CreateCopyRightPanel());
-            copyRightRow.Cells.Add(cpLogo);
+            TableCell copyRightCell = new TableCell();
+            copyRightCell.ColumnSpan = 2;
+            copyRightCell.Controls.Add(this.CreateCopyRightPanel());
+            copyRightRow.Cells.Add(copyRightCell);
             _formTable.Rows.Add(copyRightRow);
 
             _pnlChangePasswordContainer.Controls.Add(_formTable);
@@ -692,14 +692,14 @@ namespace LanveLio.WebParts
         }
         private Panel CreateCopyRightPanel()
         {
-            Panel cpLogo = new Panel();
-            cpLogo.Style.Add("color", "#A1A1A1");
-            cpLogo.Style.Add("font-size", "7pt");
-            cpLogo.Style.Add("text-align", "center");
-            Label cp = new Label();
-            cp.Text = InternalDesigns.txtCopyRightText;
-            cpLogo.Controls.Add(cp);
-            return cpLogo;
+            Panel copyRightPanel = new Panel();
+            copyRightPanel.Style.Add("color", "#A1A1A1");
+            copyRightPanel.Style.Add("font-size", "7pt");
+            copyRightPanel.Style.Add("text-align", "center");
+            Label copyRightLabel = new Label();
+            copyRightLabel.Text = InternalDesigns.txtCopyRightText;
+            copyRightPanel.Controls.Add(copyRightLabel);
+            return copyRightPanel;
         }
 
         /// <summary>
@@ -889,21 +889,21 @@ namespace LanveLio.WebParts
             try
             {
 
-                string fqdnAD = string.Empty;
-                string[] arEntr = this.Fqdn.Split('.');
-                if (arEntr.Length < 2)
+                string distinguishedName = string.Empty;
+                string[] dcArray = this.Fqdn.Split('.');
+                if (dcArray.Length < 2)
                 {
                     throw new Exception(_resourceLanguage.GetString("txtErrorFqdnError", _culture));
                 }
-                for (int i = 0; i < arEntr.Length; i++)
+                for (int i = 0; i < dcArray.Length; i++)
                 {
-                    fqdnAD += "dc=" + arEntr[i];
-                    if (i != arEntr.Length - 1)
+                    distinguishedName += "dc=" + dcArray[i];
+                    if (i != dcArray.Length - 1)
                     {
-                        fqdnAD += ",";
+                        distinguishedName += ",";
                     }
                 }
-                DirectoryEntry entry = new DirectoryEntry("LDAP://" + fqdnAD, _username, _txtOldPassword.Text);
+                DirectoryEntry entry = new DirectoryEntry("LDAP://" + distinguishedName, _username, _txtOldPassword.Text);
 
                 return entry;
             }

@@ -6,14 +6,14 @@ using Microsoft.SharePoint.WebPartPages;
 
 namespace LanveLio.WebParts
 {
-    internal class SkinSelectorToolpart : Microsoft.SharePoint.WebPartPages.ToolPart
+    internal class SkinSelectorToolpart : ToolPart
     {
-        System.Web.UI.WebControls.DropDownList _ddlSkin;
+        DropDownList _ddlSkin;
         public SkinSelectorToolpart()
         {
             // Title for the tool part and configure the skin picker
             this.Title = "Skin";
-            _ddlSkin = new System.Web.UI.WebControls.DropDownList();
+            _ddlSkin = new DropDownList();
             _ddlSkin.Width = Unit.Percentage(100);
             _ddlSkin.AutoPostBack = true;
             _ddlSkin.SelectedIndexChanged += new EventHandler(_ddlSkin_SelectedIndexChanged);
@@ -27,14 +27,14 @@ namespace LanveLio.WebParts
         {
             // Skins will be derived from physical storage location in Layouts folder 
             // at the SharePoint server farm
-            string s = SPUtility.GetGenericSetupPath("");
-            if (System.IO.Directory.Exists(s + @"TEMPLATE\LAYOUTS\LanveLioChangePassword"))
+            string path = SPUtility.GetGenericSetupPath("");
+            if (System.IO.Directory.Exists(path + @"TEMPLATE\LAYOUTS\LanveLioChangePassword"))
             {
-                System.IO.DirectoryInfo _skins = new System.IO.DirectoryInfo(s + @"TEMPLATE\LAYOUTS\LanveLioChangePassword");
+                System.IO.DirectoryInfo _skins = new System.IO.DirectoryInfo(path + @"TEMPLATE\LAYOUTS\LanveLioChangePassword");
                 foreach (System.IO.DirectoryInfo skin in _skins.GetDirectories())
                 {
-                    System.IO.FileInfo[] fiArr = skin.GetFiles("*.css", System.IO.SearchOption.TopDirectoryOnly);
-                    if (fiArr.Length > 0)
+                    System.IO.FileInfo[] files = skin.GetFiles("*.css", System.IO.SearchOption.TopDirectoryOnly);
+                    if (files.Length > 0)
                     {
                         _ddlSkin.Items.Add(new ListItem(skin.Name));
                     }
