@@ -529,14 +529,12 @@ namespace LanveLio.WebParts
             ToolPart[] _toolparts = new ToolPart[6];
             try 
             { 
-                WebPartToolPart _customConfigPart = new WebPartToolPart();
-                CustomPropertyToolPart _customConfigToolPart = new CustomPropertyToolPart();
                 _toolparts[0] = new ChangePasswordToolPart();
                 _toolparts[1] = new ChooseLanguageToolPart();
                 _toolparts[2] = new SkinSelectorToolpart();
                 _toolparts[3] = new CopyRightToolPart();
-                _toolparts[4] = _customConfigPart;
-                _toolparts[5] = _customConfigToolPart;
+                _toolparts[4] = new WebPartToolPart();
+                _toolparts[5] = new CustomPropertyToolPart();
 
             }
             catch (Exception ex)
@@ -805,11 +803,10 @@ namespace LanveLio.WebParts
                         // length as {1}.
                         this._lblError.Text = string.Format(_resourceLanguage.GetString("txtErrorPasswordConstraints", _culture), _policy.MinPasswordLength,
                                               _policy.PasswordHistoryLength);
-                        TimeSpan time = _policy.MinPasswordAge;
                         // The minimum age is added only when it spans at least one whole day: 1
                         // day 12 hours gives Days 1, while 12 hours alone gives 0 and no extra
                         // sentence.
-                        if(time.Days > 0)
+                        if(_policy.MinPasswordAge.Days > 0)
                             this._lblError.Text += " " + string.Format(_resourceLanguage.GetString("txtMinimumPasswordAge", _culture), _policy.MinPasswordAge.Days);
                     }
                     else

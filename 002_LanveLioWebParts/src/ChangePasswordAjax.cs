@@ -558,14 +558,12 @@ namespace LanveLio.WebParts
 
             try
             {
-                WebPartToolPart wptp = new WebPartToolPart();
-                CustomPropertyToolPart custom = new CustomPropertyToolPart();
                 toolparts[0] = new ChangePasswordToolPart();
                 toolparts[1] = new ChooseLanguageToolPart();
                 toolparts[2] = new SkinSelectorToolpart();
                 toolparts[3] = new CopyRightToolPart();
-                toolparts[4] = wptp;
-                toolparts[5] = custom;
+                toolparts[4] = new WebPartToolPart();
+                toolparts[5] = new CustomPropertyToolPart();
             }
             catch (Exception ex)
             {
@@ -806,8 +804,7 @@ namespace LanveLio.WebParts
 
                         // The age sentence is added only for at least one whole day; a minimum age
                         // of 12 hours gives Days equal to 0 and adds nothing.
-                        TimeSpan t = dp.MinPasswordAge;
-                        if (t.Days > 0)
+                        if (dp.MinPasswordAge.Days > 0)
                         {
                             this._lblError.Text += " " + string.Format(_resourceLanguage.GetString("txtMinimumPasswordAge", _culture), dp.MinPasswordAge.Days);
                         }
@@ -903,9 +900,7 @@ namespace LanveLio.WebParts
                         distinguishedName += ",";
                     }
                 }
-                DirectoryEntry entry = new DirectoryEntry("LDAP://" + distinguishedName, _username, _txtOldPassword.Text);
-
-                return entry;
+                return new DirectoryEntry("LDAP://" + distinguishedName, _username, _txtOldPassword.Text);
             }
             catch (Exception ex)
             {

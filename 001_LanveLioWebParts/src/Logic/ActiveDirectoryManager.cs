@@ -20,9 +20,7 @@ namespace LanveLio.WebParts.Logic
         public static DirectoryEntry GetDomainRoot(string fqdn, string username, string oldPassword)
         {
             string ldapString = "LDAP://";
-            string crudeLdapstring = fqdn;
-
-            string[] dcArray = crudeLdapstring.Split('.');
+            string[] dcArray = fqdn.Split('.');
 
             // A name without a dot, such as "intranet", raises FqdnException before any bind is
             // attempted.
@@ -35,8 +33,7 @@ namespace LanveLio.WebParts.Logic
                     ldapString += ",";
             }
 
-            DirectoryEntry domainEntry = new DirectoryEntry(ldapString, username, oldPassword);
-            return domainEntry;
+            return new DirectoryEntry(ldapString, username, oldPassword);
         }
 
         /// <summary>
@@ -49,15 +46,15 @@ namespace LanveLio.WebParts.Logic
 
             // FindOne returns null when no account matches, and that case becomes
             // UserNotFoundException.
-            SearchResult ent = ds.FindOne();
+            SearchResult searchResult = ds.FindOne();
 
-            if (ent == null)
+            if (searchResult == null)
             {
                 throw new UserNotFoundException();
             }
             else
             {
-                DirectoryEntry usr = ent.GetDirectoryEntry();
+                DirectoryEntry usr = searchResult.GetDirectoryEntry();
 
                 // Invoke calls the directory object's ChangePassword method with the old password
                 // first and then the new one.
