@@ -116,7 +116,6 @@ namespace LanveLio.WebParts
             Controls.Add(_txtNewPassword);
             Controls.Add(_txtNewPasswordConfirm);
             Controls.Add(_txtChangePasswordButton);
-            Controls.Add(_txtNewPasswordConfirm);
             Controls.Add(_lblError);
 
         }

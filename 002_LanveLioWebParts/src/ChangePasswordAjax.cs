@@ -623,7 +623,7 @@ namespace LanveLio.WebParts
 
             _formTable.Rows.Add(userAccountRow);
 
-            //Opassword Row
+            //Old Password Row
             _formTable.Rows.Add(CreateTextBoxTableRow(this._lblOldPassword,this._txtOldPassword));
 
             //New Password Row
@@ -773,7 +773,7 @@ namespace LanveLio.WebParts
                     }
                     else
                     {
-                        this._lblError.Text = _resourceLanguage.GetString("txtErrorPasswordsNotEqual", _culture); ;
+                        this._lblError.Text = _resourceLanguage.GetString("txtErrorPasswordsNotEqual", _culture);
                     }
                 }
                 else
