@@ -5,7 +5,7 @@ using Xunit;
 namespace LanveLio.WebParts.Tests
 {
     /// <summary>
-    /// Jobs 1 to 5: the form, its unconfigured state and the password change in both scopes.
+    /// The form, its unconfigured state and the password change in both scopes.
     /// </summary>
     public class FormTests : HostTests
     {
@@ -16,7 +16,7 @@ namespace LanveLio.WebParts.Tests
         [Theory]
         [InlineData("ChangePassword.aspx")]
         [InlineData("ChangePasswordAjax.aspx")]
-        public void Job1_OpeningThePageShowsTheForm(string page)
+        public void OpeningThePageShowsTheForm(string page)
         {
             string form = new Browser(Host, page).Page;
 
@@ -32,7 +32,7 @@ namespace LanveLio.WebParts.Tests
         [Theory]
         [InlineData("ChangePassword.aspx")]
         [InlineData("ChangePasswordAjax.aspx")]
-        public void Job2_WithoutFqdnTheFormIsHiddenAndOnlyEditorsSeeTheHint(string page)
+        public void WithoutFqdnTheFormIsHiddenAndOnlyEditorsSeeTheHint(string page)
         {
             string webConfig = Path.Combine(ExampleHost.Site, "web.config");
             string settings = File.ReadAllText(webConfig);
@@ -75,7 +75,7 @@ namespace LanveLio.WebParts.Tests
         [Theory]
         [InlineData("ChangePassword.aspx")]
         [InlineData("ChangePasswordAjax.aspx")]
-        public void Job3_ChangesThePasswordInTheDirectory(string page)
+        public void ChangesThePasswordInTheDirectory(string page)
         {
             Browser browser = new Browser(Host, page);
 
@@ -88,7 +88,7 @@ namespace LanveLio.WebParts.Tests
         [Theory]
         [InlineData("ChangePassword.aspx")]
         [InlineData("ChangePasswordAjax.aspx")]
-        public void Job3_ReportsEachFailure(string page)
+        public void ReportsEachFailure(string page)
         {
             const string Policy = "Your new password must be at least 8 characters long and must differ from your last 2 passwords.";
             Browser browser = new Browser(Host, page);
@@ -119,7 +119,7 @@ namespace LanveLio.WebParts.Tests
         [Theory]
         [InlineData("ChangePassword.aspx")]
         [InlineData("ChangePasswordAjax.aspx")]
-        public void Job4_ChangesTheLocalAccountPassword(string page)
+        public void ChangesTheLocalAccountPassword(string page)
         {
             Browser browser = new Browser(Host, page);
             browser.Apply(("Scope", "Local"));
@@ -140,7 +140,7 @@ namespace LanveLio.WebParts.Tests
         [Theory]
         [InlineData("ChangePassword.aspx", "Exception has been thrown by the target of an invocation.")]
         [InlineData("ChangePasswordAjax.aspx", "The password does not meet the password policy requirements. Check the minimum password length, password complexity and password history requirements. (Exception from HRESULT: 0x800708C5)")]
-        public void Job5_ErrorModes(string page, string policyDetail)
+        public void ErrorModes(string page, string policyDetail)
         {
             Browser browser = new Browser(Host, page);
 

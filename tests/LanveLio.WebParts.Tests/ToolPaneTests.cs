@@ -7,8 +7,8 @@ using Xunit;
 namespace LanveLio.WebParts.Tests
 {
     /// <summary>
-    /// Jobs 6 to 11: the tool pane's settings, language, labels, skin and copyright, and the AJAX
-    /// part's partial update.
+    /// The tool pane's settings, language, labels, skin and copyright, and the AJAX part's partial
+    /// update.
     /// </summary>
     public class ToolPaneTests : HostTests
     {
@@ -23,7 +23,7 @@ namespace LanveLio.WebParts.Tests
         [Theory]
         [InlineData("ChangePassword.aspx")]
         [InlineData("ChangePasswordAjax.aspx")]
-        public void Job6_TextsFollowTheLanguage(string page)
+        public void TextsFollowTheLanguage(string page)
         {
             Browser browser = new Browser(Host, page);
 
@@ -47,7 +47,7 @@ namespace LanveLio.WebParts.Tests
         [Theory]
         [InlineData("ChangePassword.aspx")]
         [InlineData("ChangePasswordAjax.aspx")]
-        public void Job7_SettingsToolPart(string page)
+        public void SettingsToolPart(string page)
         {
             Browser browser = new Browser(Host, page);
             Assert.Contains("<legend>Change password configuration</legend>", browser.Page);
@@ -70,7 +70,7 @@ namespace LanveLio.WebParts.Tests
         [Theory]
         [InlineData("ChangePassword.aspx")]
         [InlineData("ChangePasswordAjax.aspx")]
-        public void Job8_CustomLabelsToolPart(string page)
+        public void CustomLabelsToolPart(string page)
         {
             Browser browser = new Browser(Host, page);
             Assert.Contains("<legend>Custom form labels</legend>", browser.Page);
@@ -87,7 +87,7 @@ namespace LanveLio.WebParts.Tests
         [Theory]
         [InlineData("ChangePassword.aspx")]
         [InlineData("ChangePasswordAjax.aspx")]
-        public void Job9_SkinToolPartListsAndStoresSkins(string page)
+        public void SkinToolPartListsAndStoresSkins(string page)
         {
             string skins = Path.Combine(ExampleHost.Root, "TEMPLATE", "LAYOUTS", "LanveLioChangePassword");
             Directory.CreateDirectory(Path.Combine(skins, "Alpha"));
@@ -116,7 +116,7 @@ namespace LanveLio.WebParts.Tests
         [Theory]
         [InlineData("ChangePassword.aspx")]
         [InlineData("ChangePasswordAjax.aspx")]
-        public void Job10_CopyrightToolPart(string page)
+        public void CopyrightToolPart(string page)
         {
             string pane = new Browser(Host, page).Page;
 
@@ -128,7 +128,7 @@ namespace LanveLio.WebParts.Tests
         }
 
         [Fact]
-        public void Job11_TheAjaxPartUpdatesByAnAsynchronousPostback()
+        public void TheAjaxPartUpdatesByAnAsynchronousPostback()
         {
             Browser browser = new Browser(Host, "ChangePasswordAjax.aspx");
             Match manager = Regex.Match(browser.Page, "PageRequestManager._initialize\\('([^']*)'");
