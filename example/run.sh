@@ -7,8 +7,8 @@ here=$(cd "$(dirname "$0")" && pwd)
 root=$(dirname "$here")
 port=${PORT:-8080}
 if [ -z "$(ls "$here"/bin/LanveLio.WebParts.*.dll 2>/dev/null)" ] ||
-   [ -n "$(find "$root"/00* "$root/stubs" \( -name '*.cs' -o -name '*.csproj' -o -name '*.resx' \) -newer "$here/bin" | head -1)" ]; then
-  for project in "$root"/00*/*.csproj; do
+   [ -n "$(find "$root"/LanveLio.WebParts.* "$root/stubs" \( -name '*.cs' -o -name '*.csproj' -o -name '*.resx' \) -newer "$here/bin" | head -1)" ]; then
+  for project in "$root"/LanveLio.WebParts.*/*.csproj; do
     dotnet build "$project" -nologo -v q -o "$here/bin" >&2
   done
   touch "$here/bin"
